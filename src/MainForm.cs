@@ -702,6 +702,14 @@ namespace TyranoPicChecker
             try
             {
                 psi = new ProcessStartInfo(lastReportPath);
+
+                // Mono's shell execute starts no associated program for a document, so under
+                // Linux the report is handed to xdg-open, the desktop's opener.
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                {
+                    psi = new ProcessStartInfo("xdg-open", "\"" + lastReportPath + "\"");
+                }
+
                 // Shell execute opens the file with the program associated with its type, not as
                 // an executable.
                 psi.UseShellExecute = true;
