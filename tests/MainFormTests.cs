@@ -183,6 +183,7 @@ namespace TyranoPicChecker.Tests
                 string text = File.ReadAllText(report);
                 Assert.Contains(missing, text);
                 Assert.Contains(duplicate, text);
+                File.Delete(report);
             }
         }
 
