@@ -20,6 +20,11 @@ namespace TyranoPicChecker
         // An attribute is name=value, the value quoted with " or ' or bare.
         private static readonly Regex AttributePattern = new Regex(@"\w+\s*=\s*(?:""([^""]*)""|'([^']*)'|([^\s\]]+))");
 
+        private static bool IsImage(string path)
+        {
+            return Array.Exists(ImageExtensions, extension => path.EndsWith(extension, StringComparison.OrdinalIgnoreCase));
+        }
+
         public static bool Run(string folder, string resultPath)
         {
             StringBuilder result = new StringBuilder();
@@ -32,16 +37,19 @@ namespace TyranoPicChecker
                 string[] scenarios = Directory.GetFiles(scenarioFolder, "*.ks", SearchOption.AllDirectories);
                 Array.Sort(scenarios, StringComparer.OrdinalIgnoreCase);
 
-                // Every image file under the folder, as its path relative to the folder.
+                // Every image file under the folder, as its path relative to the folder, and beside
+                // it the same path with "/" and in lower case, which the references are matched to.
                 List<string> images = new List<string>();
+                List<string> keys = new List<string>();
                 string[] files = Directory.GetFiles(folder, "*", SearchOption.AllDirectories);
                 Array.Sort(files, StringComparer.OrdinalIgnoreCase);
 
                 foreach (string file in files)
                 {
-                    if (Array.IndexOf(ImageExtensions, Path.GetExtension(file).ToLowerInvariant()) >= 0)
+                    if (IsImage(file))
                     {
                         images.Add(file.Substring(folder.Length).TrimStart('\\', '/'));
+                        keys.Add(images[images.Count - 1].Replace('\\', '/').ToLowerInvariant());
                     }
                 }
 
@@ -96,7 +104,7 @@ namespace TyranoPicChecker
                                 // Only one of the three value groups takes part in a match.
                                 string image = attribute.Groups[1].Value + attribute.Groups[2].Value + attribute.Groups[3].Value;
 
-                                if (!Array.Exists(ImageExtensions, extension => image.EndsWith(extension, StringComparison.OrdinalIgnoreCase)))
+                                if (!IsImage(image))
                                 {
                                     continue;
                                 }
@@ -104,13 +112,11 @@ namespace TyranoPicChecker
                                 string wanted = image.Replace('\\', '/').ToLowerInvariant();
                                 List<string> locations = new List<string>();
 
-                                foreach (string file in images)
+                                for (int j = 0; j < keys.Count; j++)
                                 {
-                                    string path = file.Replace('\\', '/').ToLowerInvariant();
-
-                                    if (path == wanted || path.EndsWith("/" + wanted, StringComparison.Ordinal))
+                                    if (keys[j] == wanted || keys[j].EndsWith("/" + wanted, StringComparison.Ordinal))
                                     {
-                                        locations.Add(Path.GetDirectoryName(file));
+                                        locations.Add(Path.GetDirectoryName(images[j]));
                                     }
                                 }
 
