@@ -275,11 +275,9 @@ namespace TyranoPicChecker
 
         private string GetSettingsFilePath()
         {
-            string folder = null;
-
             // Settings live in a per-user folder that is created on first use. The language file
             // shares it through GetLanguageFilePath.
-            folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TyranoPicChecker");
+            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TyranoPicChecker");
 
             if (!Directory.Exists(folder))
             {
@@ -296,11 +294,9 @@ namespace TyranoPicChecker
 
         private void LoadLanguage()
         {
-            string path = null;
-
             try
             {
-                path = GetLanguageFilePath();
+                string path = GetLanguageFilePath();
 
                 if (File.Exists(path))
                 {
@@ -319,8 +315,7 @@ namespace TyranoPicChecker
         {
             try
             {
-                string lang;
-                lang = IsEnglish() ? "en" : "ja";
+                string lang = IsEnglish() ? "en" : "ja";
                 File.WriteAllText(GetLanguageFilePath(), lang, Encoding.UTF8);
             }
             catch
@@ -331,16 +326,13 @@ namespace TyranoPicChecker
 
         private void LoadLastFolder()
         {
-            string path = null;
-            string folder = null;
-
             try
             {
-                path = GetSettingsFilePath();
+                string path = GetSettingsFilePath();
 
                 if (File.Exists(path))
                 {
-                    folder = File.ReadAllText(path, Encoding.UTF8).Trim();
+                    string folder = File.ReadAllText(path, Encoding.UTF8).Trim();
 
                     // A saved folder is restored only if it still exists.
                     if (!string.IsNullOrWhiteSpace(folder) && Directory.Exists(folder))
@@ -373,13 +365,11 @@ namespace TyranoPicChecker
 
         private void btnBrowse_Click(object sender, EventArgs e)
         {
-            FolderBrowserDialog dlg = null;
-            dlg = new FolderBrowserDialog();
+            FolderBrowserDialog dlg = new FolderBrowserDialog();
             dlg.Description = T("scenario フォルダが入っている TyranoScriptプロジェクトを選択してください。", "Select the TyranoScript project folder that contains the scenario folder.");
             dlg.ShowNewFolderButton = false;
 
-            string current = null;
-            current = txtFolder.Text.Trim();
+            string current = txtFolder.Text.Trim();
 
             if (!string.IsNullOrWhiteSpace(current) && Directory.Exists(current))
             {
@@ -396,9 +386,7 @@ namespace TyranoPicChecker
 
         private void btnStart_Click(object sender, EventArgs e)
         {
-            string folder;
-            folder = txtFolder.Text.Trim();
-            string[] args = null;
+            string folder = txtFolder.Text.Trim();
 
             if (string.IsNullOrWhiteSpace(folder))
             {
@@ -446,17 +434,12 @@ namespace TyranoPicChecker
 
             // The order is fixed: DoWork reads the folder from index 0 and the result path from
             // index 1.
-            args = new string[2];
-            args[0] = folder;
-            args[1] = tempResultPath;
-
-            worker.RunWorkerAsync(args);
+            worker.RunWorkerAsync(new string[] { folder, tempResultPath });
         }
 
         private void worker_DoWork(object sender, DoWorkEventArgs e)
         {
-            string[] args = null;
-            args = (string[])e.Argument;
+            string[] args = (string[])e.Argument;
 
             // This runs on a background thread, so it must not touch controls. An exception here
             // reaches worker_Completed as e.Error.
@@ -465,11 +448,10 @@ namespace TyranoPicChecker
 
         private void AddMissingItem(string value)
         {
-            string[] p = null;
             // The expected form is scenario|line|image, for example "a.ks|12|bg/x.png". If the
             // image name holds a pipe, as in "a.ks|12|x|y.png", p has 4 parts and they are joined
             // again into "x|y.png".
-            p = value.Split('|');
+            string[] p = value.Split('|');
 
             if (p.Length >= 3)
             {
@@ -500,15 +482,13 @@ namespace TyranoPicChecker
 
         private void AddDuplicateItem(string value)
         {
-            string[] p = null;
-            ListViewItem item = null;
-            p = value.Split('|');
+            string[] p = value.Split('|');
 
             // The expected form is scenario|line|name|count|locations. Rows with fewer than five
             // fields are not added.
             if (p.Length >= 5)
             {
-                item = new ListViewItem(p[0]);
+                ListViewItem item = new ListViewItem(p[0]);
                 item.SubItems.Add(p[1]);
                 item.SubItems.Add(p[2]);
                 item.SubItems.Add(p[3]);
@@ -564,34 +544,27 @@ namespace TyranoPicChecker
             bool success = false;
             string error = "";
 
-            string[] lines = null;
-            Encoding ansi = Encoding.UTF8;
-
-            lines = File.ReadAllLines(tempResultPath, ansi);
+            string[] lines = File.ReadAllLines(tempResultPath, Encoding.UTF8);
 
             // Each line has the form KEY<tab>VALUE, split at the first tab only, so a value may
             // contain more tabs. Blank lines, lines without a tab and unknown keys are skipped.
             // For a repeated count key the last line wins. Each ITEM or DUPITEM line adds one row.
             foreach (string line in lines)
             {
-                string key = null;
-                string value = null;
-                int pos = 0;
-
                 if (string.IsNullOrWhiteSpace(line))
                 {
                     continue;
                 }
 
-                pos = line.IndexOf('\t');
+                int pos = line.IndexOf('\t');
 
                 if (pos < 0)
                 {
                     continue;
                 }
 
-                key = line.Substring(0, pos);
-                value = line.Substring(pos + 1);
+                string key = line.Substring(0, pos);
+                string value = line.Substring(pos + 1);
 
                 if (key == "SUCCESS")
                 {
@@ -683,9 +656,6 @@ namespace TyranoPicChecker
 
         private void btnOpenReport_Click(object sender, EventArgs e)
         {
-            ProcessStartInfo psi = null;
-            Exception ex = null;
-
             if (string.IsNullOrWhiteSpace(lastReportPath))
             {
                 return;
@@ -701,7 +671,7 @@ namespace TyranoPicChecker
 
             try
             {
-                psi = new ProcessStartInfo(lastReportPath);
+                ProcessStartInfo psi = new ProcessStartInfo(lastReportPath);
 
                 // Mono's shell execute starts no associated program for a document, so under
                 // Linux the report is handed to xdg-open, the desktop's opener.
@@ -715,7 +685,8 @@ namespace TyranoPicChecker
                 psi.UseShellExecute = true;
                 Process.Start(psi);
             }
-            catch (Exception ex2) { ex = ex2;
+            catch (Exception ex)
+            {
                 MessageBox.Show(this, T("レポートを開けませんでした。\r\n", "Could not open the report.\r\n") + ex.Message, T("エラー", "Error"), MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
