@@ -169,20 +169,20 @@ namespace TyranoPicChecker
             btnBrowse.Location = new Point(785, 88);
             btnBrowse.Size = new Size(105, 34);
             btnBrowse.Anchor = AnchorStyles.Top | AnchorStyles.Right;
-            btnBrowse.Click += new EventHandler(btnBrowse_Click);
+            btnBrowse.Click += btnBrowse_Click;
 
             btnStart = new Button();
             btnStart.Text = "画像チェック開始";
             btnStart.Location = new Point(25, 137);
             btnStart.Size = new Size(180, 42);
-            btnStart.Click += new EventHandler(btnStart_Click);
+            btnStart.Click += btnStart_Click;
 
             btnOpenReport = new Button();
             btnOpenReport.Text = "レポートを開く";
             btnOpenReport.Location = new Point(220, 137);
             btnOpenReport.Size = new Size(160, 42);
             btnOpenReport.Enabled = false;
-            btnOpenReport.Click += new EventHandler(btnOpenReport_Click);
+            btnOpenReport.Click += btnOpenReport_Click;
 
             lblStatus = new Label();
             lblStatus.Text = "待機中";
@@ -250,8 +250,8 @@ namespace TyranoPicChecker
             tabs.TabPages.Add(tabDuplicate);
 
             worker = new BackgroundWorker();
-            worker.DoWork += new DoWorkEventHandler(worker_DoWork);
-            worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_Completed);
+            worker.DoWork += worker_DoWork;
+            worker.RunWorkerCompleted += worker_Completed;
 
             this.Controls.Add(lblTitle);
             this.Controls.Add(lblLanguage);
